@@ -9,7 +9,6 @@ namespace UnityEngine
 {
     public enum HideFlags
     {
-        None = 0,
         HideAndDontSave = 61
     }
 
@@ -326,9 +325,11 @@ namespace UnityEngine
 
     public sealed class Material : Object
     {
-        public Material(Shader shader) => this.shader = shader;
+        /// <summary>The shader is not kept: nothing is drawn here.</summary>
+        public Material(Shader shader)
+        {
+        }
 
-        public Shader shader { get; }
         public Color color { get; set; } = Color.white;
     }
 

@@ -49,15 +49,16 @@ namespace RangeOverlay.Tests
         [Fact]
         public void NewlyHeldOwnItemWaitsForTheSwitchDelayAndNothingElseDoes()
         {
-            var game = new TestGame("[蜡烛]\n队友手中的 Ally = true");
+            var game = new TestGame("[蜡烛]\n队友手中的 Ally = true\n地上的 Ground = true");
             game.Zone(null, 1f, 20f);
             game.Zone(game.Item("Candle", game.Ally, 2f), 2f, 6f);
+            game.Zone(game.Item("Candle", null, 4f), 4f, 6f);
             Item own = game.Item("Candle", game.Local, 3f);
             game.Zone(own, 3f, 6f);
             game.Local.data.currentItem = own;
-            Assert.Equal(new[] { 1f, 2f }, game.Frame().Select(s => s.Center.x));
-            Assert.Equal(2, game.Frame(0.8f).Length);
-            Assert.Equal(3, game.Frame(0.2f).Length);
+            Assert.Equal(new[] { 1f, 2f, 4f }, game.Frame().Select(s => s.Center.x));
+            Assert.Equal(3, game.Frame(0.8f).Length);
+            Assert.Equal(4, game.Frame(0.2f).Length);
 
             game = new TestGame("[通用]\n道具切换延迟秒数 Item Switch Delay = 0");
             own = game.Item("Candle", game.Local, 3f);
