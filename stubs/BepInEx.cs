@@ -193,7 +193,8 @@ namespace BepInEx.Configuration
             set => _value = Description.AcceptableValues == null ? value : (T)Description.AcceptableValues.Clamp(value);
         }
 
-        public override string GetSerializedValue() => Convert.ToString(Value, CultureInfo.InvariantCulture);
+        public override string GetSerializedValue() =>
+            Value is bool b ? (b ? "true" : "false") : Convert.ToString(Value, CultureInfo.InvariantCulture);
 
         /// <summary>A value that does not parse leaves the entry as it was.</summary>
         public override void SetSerializedValue(string value)
