@@ -83,7 +83,7 @@ namespace UnityEngine
             Time.unscaledTime += deltaSeconds;
             KeyDown = _pressed;
             _pressed = KeyCode.None;
-            MonoBehaviour[] behaviours = Scene.ToArray().SelectMany(go => go.Components.OfType<MonoBehaviour>()).ToArray();
+            MonoBehaviour[] behaviours = Scene.SelectMany(go => go.Components.OfType<MonoBehaviour>()).ToArray();
             foreach (MonoBehaviour behaviour in behaviours)
             {
                 if (behaviour != null && behaviour.isActiveAndEnabled)
@@ -257,10 +257,6 @@ namespace UnityEngine
 
         internal override void DestroyNow()
         {
-            if (Destroyed)
-            {
-                return;
-            }
             (this as MonoBehaviour)?.Send("OnDestroy");
             gameObject.Components.Remove(this);
             Destroyed = true;
@@ -298,7 +294,7 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isActiveAndEnabled => enabled && !Destroyed && gameObject.activeInHierarchy;
+        public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
