@@ -1,4 +1,3 @@
-using BepInEx.Bootstrap;
 using BepInEx.Logging;
 
 namespace RangeOverlay
